@@ -82,10 +82,11 @@ public class Level
         return level;
     }
 
-    /// <summary>Draws the launcher of the variant and puts the others away.</summary>
+    /// <summary>Holds the variant: it is drawn if equipped at the terminal.</summary>
     public RocketLauncher Equip(int variant)
     {
-        for (int other = 0; other < 3; other++) Launchers[other].gameObject.SetActive(other == variant);
+        Guns.heldVariant = variant;
+        Guns.ResetWeapons(false);
         return Launchers[variant];
     }
 

@@ -1,6 +1,7 @@
 // Stand-ins for the game's shop terminal: the weapon setter that rebuilds the equipped weapons,
 // a pressable button, and a variant's entry with its native off/on equip toggle.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -9,14 +10,19 @@ public class GunSetter : MonoSingleton<GunSetter>
 {
     public readonly List<RocketLauncher> rocketLaunchers = new List<RocketLauncher>();
 
-    /// <summary>Puts away every rocket launcher whose variant is no longer equipped.</summary>
+    /// <summary>The variant that the player chose to hold.</summary>
+    public int heldVariant;
+
+    /// <summary>
+    /// Draws the held variant when it is equipped, else the first equipped one, and puts the
+    /// others away.
+    /// </summary>
     public void ResetWeapons(bool firstTime)
     {
         PrefsManager prefs = MonoSingleton<PrefsManager>.Instance;
-        foreach (RocketLauncher launcher in rocketLaunchers)
-        {
-            if (prefs.GetInt("weapon.rock" + launcher.variation, 1) <= 0) launcher.gameObject.SetActive(false);
-        }
+        List<RocketLauncher> equipped = rocketLaunchers.FindAll(launcher => prefs.GetInt("weapon.rock" + launcher.variation, 1) > 0);
+        RocketLauncher drawn = equipped.Find(launcher => launcher.variation == heldVariant) ?? equipped.FirstOrDefault();
+        foreach (RocketLauncher launcher in rocketLaunchers) launcher.gameObject.SetActive(launcher == drawn);
     }
 }
 
