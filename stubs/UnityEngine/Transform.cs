@@ -1,5 +1,5 @@
-// Stand-ins for UnityEngine.Transform and RectTransform. A child's world position and rotation
-// follow its parent's; scale is kept but does not move children. Every transform here is a
+// Stand-ins for UnityEngine.Transform and RectTransform. A child's world position, rotation and
+// scale follow its parent's; scale does not move children. Every transform here is a
 // RectTransform, so UI code can take any of them as one.
 using System.Collections.Generic;
 using System.Linq;
@@ -38,12 +38,15 @@ namespace UnityEngine
         {
             Vector3 oldPosition = position;
             Quaternion oldRotation = rotation;
+            Vector3 oldScale = lossyScale;
             parentTransform?.children.Remove(this);
             parentTransform = newParent;
             newParent?.children.Add(this);
             if (!worldPositionStays) return;
             position = oldPosition;
             rotation = oldRotation;
+            Vector3 parentScale = newParent != null ? newParent.lossyScale : Vector3.one;
+            localScale = new Vector3(oldScale.x / parentScale.x, oldScale.y / parentScale.y, oldScale.z / parentScale.z);
         }
 
         /// <summary>Finds a descendant by a path of names such as "Equipment/Buttons/Next Button".</summary>
