@@ -12,8 +12,6 @@ namespace UnityEngine
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
         public static float Max(float a, float b) => a > b ? a : b;
-        public static float Min(float a, float b) => a < b ? a : b;
-        public static float Abs(float value) => Math.Abs(value);
         public static int RoundToInt(float value) => (int)Math.Round(value);
         public static int FloorToInt(float value) => (int)Math.Floor(value);
 

@@ -47,7 +47,5 @@ namespace UnityEngine
         /// <summary>Every live component of the type on an active GameObject.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object =>
             FrameDriver.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.GetComponents<T>()).ToArray();
-
-        public override string ToString() => name;
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public int childCount => children.Count;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
 
@@ -31,8 +30,6 @@ namespace UnityEngine
             get => parent == null ? localRotation : parent.rotation * localRotation;
             set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
         }
-
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
