@@ -69,11 +69,9 @@ bool Run(string[] word)
         case "equip" when variant >= 0:
             if (level.Prefs.GetInt("weapon.rock" + variant, 1) <= 0) Console.WriteLine($"Variant {variant} is not equipped at the terminal.");
             else level.Equip(variant);
-            Frames(0f);
             return true;
         case "hold" or "release" when arg is "fire1" or "fire2":
             (arg == "fire1" ? level.Input.Fire1 : level.Input.Fire2).Set(word[0] == "hold");
-            Frames(0f);
             return true;
         case "wait" when number && value >= 0:
             Frames(value);
@@ -108,7 +106,6 @@ bool Run(string[] word)
             beam.transform.position = eye.position;
             beam.transform.rotation = Quaternion.LookRotation(newest.transform.position - eye.position);
             beam.AddComponent<RevolverBeam>();
-            Frames(0f);
             return true;
         case "hammer":
             newest.GrenadeBeam(level.Player.playerCollider.bounds.center, level.Hammer.gameObject);
