@@ -329,8 +329,8 @@ internal static class GrenadeLauncherJackhammerDelayedExplosionDamagePatch
         string sourceName = __instance.sourceWeapon != null ? __instance.sourceWeapon.name : "<none>";
         // Only rocket explosions whose source weapon name starts with "Hammer Saw" qualify. An
         // explosion with no source weapon never does.
-        bool jayStyle = __instance.rocketExplosion && sourceName.StartsWith("Hammer Saw", System.StringComparison.Ordinal);
-        if (GrenadeLauncherJackhammerBeamDamageContext.IsDelayedExplosionOverrideActive && jayStyle)
+        bool hammerSawExplosion = __instance.rocketExplosion && sourceName.StartsWith("Hammer Saw", StringComparison.Ordinal);
+        if (GrenadeLauncherJackhammerBeamDamageContext.IsDelayedExplosionOverrideActive && hammerSawExplosion)
         {
             int damage = Mathf.RoundToInt(Mathf.Max(0f, PluginSettings.JackhammerGrenadeSelfDamage));
             __instance.playerDamageOverride = damage;
