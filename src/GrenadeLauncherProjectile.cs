@@ -11,7 +11,7 @@ namespace GrenadeLauncherMod
     {
         /// <summary>Launch speed for a player whose eye height is the standard one.</summary>
         internal const float LaunchSpeed = 40f;
-        private const float StandardEyeHeight = 2.9f;
+        internal const float StandardEyeHeight = 2.9f;
 
         internal GrenadeProjectileProfile Profile;
         internal Color? Tint;

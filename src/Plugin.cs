@@ -101,7 +101,7 @@ public sealed class Plugin : BaseUnityPlugin
         runtimeHost.AddComponent<TerminalIntegration>();
         runtimeHost.AddComponent<AlternateFireRuntime>();
         runtimeHost.AddComponent<WeaponVisualRuntime>();
-        Logger.LogInfo("Grenade Launcher v2.0.2 loaded.");
+        Logger.LogInfo("Grenade Launcher v" + Version + " loaded.");
     }
 
     private void OnDestroy()

@@ -28,7 +28,7 @@ namespace GrenadeLauncherMod
         internal static float GetEyeHeight()
         {
             // The fallback is held to the same 0.5–10 range that a measurement must fall in.
-            float fallback = Mathf.Clamp(2.9f, 0.5f, 10f);
+            float fallback = Mathf.Clamp(GrenadeLauncherProjectile.StandardEyeHeight, 0.5f, 10f);
             if (!PluginSettings.EyeHeightScaling)
             {
                 return fallback;
