@@ -89,7 +89,7 @@ namespace GrenadeLauncherMod
         {
             if (__state.Active)
             {
-                Image cooldownDial = TimerMeter.Invoke(__instance);
+                Image cooldownDial = TimerMeter(__instance);
                 if (cooldownDial != null)
                 {
                     if (__instance.variation == 0)
@@ -97,7 +97,7 @@ namespace GrenadeLauncherMod
                         float blueProgress = AlternateFireController.BlueCooldownProgress;
                         cooldownDial.fillAmount = blueProgress;
 
-                        RectTransform arm = TimerArm.Invoke(__instance);
+                        RectTransform arm = TimerArm(__instance);
                         if (arm != null)
                         {
                             // Full progress is one turn: 0.5 gives -180 degrees.
@@ -111,7 +111,7 @@ namespace GrenadeLauncherMod
                         cooldownDial.fillAmount = AlternateFireController.GreenCooldownProgress;
                     }
 
-                    WeaponVisualRuntime.SyncCooldownDial(__instance, cooldownDial, TimerArm.Invoke(__instance));
+                    WeaponVisualRuntime.SyncCooldownDial(__instance, cooldownDial, TimerArm(__instance));
                 }
             }
             else if (Plugin.Instance != null &&
@@ -119,10 +119,10 @@ namespace GrenadeLauncherMod
                 __instance.variation == 2 &&
                 !GrenadeLauncherIntegration.UsesExternalSecondary(__instance))
             {
-                Image cooldownDial = TimerMeter.Invoke(__instance);
+                Image cooldownDial = TimerMeter(__instance);
                 if (cooldownDial != null)
                 {
-                    WeaponVisualRuntime.SyncCooldownDial(__instance, cooldownDial, TimerArm.Invoke(__instance));
+                    WeaponVisualRuntime.SyncCooldownDial(__instance, cooldownDial, TimerArm(__instance));
                 }
             }
 
@@ -181,7 +181,7 @@ namespace GrenadeLauncherMod
             int currentStep = Mathf.Clamp(Mathf.FloorToInt(progress * 4f + 0.001f), 0, 4);
             if (currentStep > previousStep)
             {
-                AudioSource sound = TimerWindupSound.Invoke(launcher);
+                AudioSource sound = TimerWindupSound(launcher);
                 for (int step = previousStep + 1; step <= currentStep; step++)
                 {
                     if (sound == null)
