@@ -1,9 +1,6 @@
-using BepInEx;
 using HarmonyLib;
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Reflection.Emit;
 using UnityEngine;
 
 namespace GrenadeLauncherMod;

@@ -1,13 +1,8 @@
 using BepInEx;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using System;
-using System.Linq;
-using System.Reflection;
-using System.Reflection.Emit;
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace GrenadeLauncherMod;
 
